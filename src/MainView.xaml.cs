@@ -140,23 +140,21 @@ namespace MTradeInstaller
         //インストールしようとしているPCのOfficeが32bitか64bitかを判定する。
         public static string GetOfficeBit()
         {
-            RegistryKey key;
             // Opening the 64-bit view explicitly means a 32-bit process still reads the native
             // hive instead of being redirected, so the result does not depend on how this launcher
             // is built.
-            key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);//64bitで開く
-
-            // This reassigns the key. If the key exists but has no Platform value, the result is
-            // null and the 32-bit view is not tried.
-            key = key.OpenSubKey(@"SOFTWARE\Microsoft\Office\ClickToRun\Configuration");
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))//64bitで開く
+            // Both keys are disposed on leaving. If the key exists but has no Platform value, the
+            // result is null and the 32-bit view is not tried.
+            using (RegistryKey key = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\Office\ClickToRun\Configuration"))
             if (key != null)
             {
                 return key.GetValue("Platform")?.ToString();
             }
 
             // Second try in the 32-bit view, for configurations registered only there.
-            key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);//32bitで開く
-            key = key.OpenSubKey(@"SOFTWARE\Microsoft\Office\ClickToRun\Configuration");
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))//32bitで開く
+            using (RegistryKey key = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\Office\ClickToRun\Configuration"))
             if (key != null)
             {
                 return key.GetValue("Platform")?.ToString();
