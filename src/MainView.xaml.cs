@@ -173,11 +173,11 @@ namespace MTradeInstaller
             { //バージョン14.0(EXCEL2010)以後のバージョンであったとき、EXCELアプリケーション自体はそのアプリケーションが本当は何bit化を確認する必要があります。
                 // The view is chosen from the OS bitness, not from this process's bitness.
                 RegistryView registryView = System.Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32;
-                RegistryKey ms = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView);
+                using (RegistryKey msBase = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView))
                 // For example, with szOfficeVersionKey "16.0" this opens
                 // Software\Microsoft\Office\16.0\Outlook. A missing Bitness value falls back to
-                // 32-bit.
-                ms = ms.OpenSubKey(@"Software\Microsoft\Office\" + szOfficeVersionKey + @"\Outlook", false);
+                // 32-bit. Both keys are disposed on leaving.
+                using (RegistryKey ms = msBase.OpenSubKey(@"Software\Microsoft\Office\" + szOfficeVersionKey + @"\Outlook", false))
                 if (ms != null)
                 {
                     //明らかにbit判定できた場合
@@ -205,13 +205,12 @@ namespace MTradeInstaller
                     {
                         //対象Excelがx86(x32)bit向けであった場合
                         registryView = RegistryView.Registry32;
-                        ms = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView);
-                        ms = ms.OpenSubKey(@"Software\Microsoft\Office\" + szOfficeVersionKey + @"\Outlook", false);
-
-                        if (ms != null)
+                        using (RegistryKey ms32Base = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView))
+                        using (RegistryKey ms32 = ms32Base.OpenSubKey(@"Software\Microsoft\Office\" + szOfficeVersionKey + @"\Outlook", false))
+                        if (ms32 != null)
                         {
                             //明らかにbit判定できた場合
-                            var aa = ms.GetValue("Bitness");
+                            var aa = ms32.GetValue("Bitness");
                             if (aa != null)
                             {
                                 if (aa.ToString() == "x64")
