@@ -58,14 +58,14 @@ namespace MTradeInstaller
             {
                 Process p = new Process();
                 // A relative name is resolved by the shell against the working directory, so the
-                // bundle must sit there. If it is missing, the exception is discarded and the
-                // click shows nothing.
+                // bundle must sit there. If it is missing, the click shows why it did not start.
                 p.StartInfo.FileName = "MTradeBundle.exe";
                 p.Start();
             }
-            catch (Exception)
+            catch (Exception ex)
             { 
-                //エラーをスルーする
+                //起動できなかったことを知らせる
+                MessageBox.Show("MTradeBundle.exe を起動できませんでした。\n" + ex.Message, Title, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
         //Pythonのインストール
