@@ -181,11 +181,11 @@ namespace MTradeInstaller
                 if (ms != null)
                 {
                     //明らかにbit判定できた場合
-                    var aa = ms.GetValue("Bitness");
-                    if (aa != null)
+                    var bitness = ms.GetValue("Bitness");
+                    if (bitness != null)
                     {
                         // Any Bitness other than exactly "x64" selects the 32-bit add-in.
-                        if (aa.ToString() == "x64")
+                        if (bitness.ToString() == "x64")
                         {
                             szAddInName = szXll64Name;
                         }
@@ -210,10 +210,10 @@ namespace MTradeInstaller
                         if (ms32 != null)
                         {
                             //明らかにbit判定できた場合
-                            var aa = ms32.GetValue("Bitness");
-                            if (aa != null)
+                            var bitness = ms32.GetValue("Bitness");
+                            if (bitness != null)
                             {
-                                if (aa.ToString() == "x64")
+                                if (bitness.ToString() == "x64")
                                 {
                                     szAddInName = szXll64Name;
                                 }
